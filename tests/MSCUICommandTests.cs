@@ -38,10 +38,11 @@ namespace MSCUI.Tests
         }
 
         /// <summary>
-        /// A ribbon row's items: a column of buttons as their texts.
+        /// A ribbon row's items: a column of buttons as their texts, a separator as "|".
         /// </summary>
         static string[] Columns(XElement panel) {
-            return panel.Element("RibbonRow").Elements().Select(e => string.Join(" ", e.Descendants("RibbonCommandButton").Select(b => (string)b.Attribute("Text")))).ToArray();
+            return panel.Element("RibbonRow").Elements().Select(e => e.Name == "RibbonSeparator" ? "|"
+                : string.Join(" ", e.Descendants("RibbonCommandButton").Select(b => (string)b.Attribute("Text")))).ToArray();
         }
 
         [Fact]
@@ -71,7 +72,7 @@ namespace MSCUI.Tests
             Assert.Equal("METALSTUDIO", (string)group.Attribute("MenuGroupName"));
 
             XElement top = group.Descendants("PopMenu").Single(m => (string)m.Attribute("Name") == "MetalStudio");
-            Assert.Equal(new[] { "Alias POP15", "PopMenuItem Beam\t\t(BEAM) ID_Beam", "PopMenuSeparator", "PopMenuRef Plates" },
+            Assert.Equal(new[] { "Alias POP15", "PopMenuItem Beam\t\t(BEAM) ID_Beam", "PopMenuSeparator", "PopMenuRef Plates", "PopMenuRef Bolts" },
                 top.Elements().Select(e => string.Join(" ", new[] { e.Name.LocalName, e.Value }.Concat(e.Attributes().Select(a => a.Value)).Where(s => s != ""))));
             XElement bolts = group.Descendants("PopMenu").Single(m => (string)m.Attribute("Name") == "Bolts");
             Assert.Single(bolts.Elements());
@@ -87,11 +88,16 @@ namespace MSCUI.Tests
 
             XElement[] panels = group.Descendants("RibbonPanelSource").ToArray();
             Assert.Equal(new[] { "Beams", "Plates" }, panels.Select(p => (string)p.Attribute("Text")));
-            Assert.Equal(new[] { "Beam P E", "B" }, Columns(panels[0]));
-            Assert.Equal(new[] { "P E B", "Beam" }, Columns(panels[1]));
+            Assert.Equal(new[] { "Beam P E", "B", "|" }, Columns(panels[0]));
+            Assert.Equal(new[] { "P E B", "|", "Beam" }, Columns(panels[1]));
             Assert.Equal(new[] { "LargeWithText", "SmallWithText" },
                 panels[0].Descendants("RibbonCommandButton").Take(2).Select(b => (string)b.Attribute("ButtonStyle")));
 
+            // Each reference is named after the toolbar of the panel that it points at.
+            Assert.All(group.Descendants("RibbonPanelSourceReference"), r => Assert.Equal(
+                "ID_Panel_" + panels.Single(p => p.Attribute("ElementID").Value == r.Attribute("PanelId").Value).Attribute("Text").Value + "_MetalStudio_10",
+                (string)r.Attribute("ElementID")));
+            Assert.Equal(2, group.Descendants("RibbonPanelSourceReference").Count());
         }
 
         [Fact]

@@ -262,9 +262,7 @@ namespace MSCUI_13
                                     RibbonPanelSourceReference rpsr = null;
                                     rpsr = new RibbonPanelSourceReference(rts);
                                     rpsr.PanelId = ribPanel.ElementID;
-                                    // The reference ID is built from the new toolbar's name, while
-                                    // the panel it points to belongs to the previous toolbar.
-                                    rpsr.ElementID = "ID_Panel_" + strToolbar;
+                                    rpsr.ElementID = "ID_Panel_" + strOldToolbar;
                                     rts.Items.Add(rpsr);
                                 }
                                 ribPanel = new RibbonPanelSource(rr);
@@ -308,6 +306,11 @@ namespace MSCUI_13
                         }
                     }
                 }
+            }
+            // Links the submenu that the last menu lines left open.
+            if (pmActive != null) {
+                int iMenu = cs.MenuGroup.PopMenus.IndexOf(pm);
+                PopMenuRef pmr = new PopMenuRef(pmActive, pm, iMenu);
             }
             // Flushes the last column and panel after the loop. If the script has no toolbar
             // lines, ribPanel is still null here and the next lines throw.
@@ -403,6 +406,8 @@ namespace MSCUI_13
             rowPanel.Items.Add(row);
         }
         private static void AddRibbonSeparator(RibbonRow ribRow, RibbonPanelSource ribPanelSource) {
+            RibbonSeparator rs = new RibbonSeparator(ribRow);
+            ribRow.Items.Add(rs);
         }
         /// <summary>
         /// Runs the commands synchronously through acedCmd. FILEDIA is turned off so CUILOAD takes

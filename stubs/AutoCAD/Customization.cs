@@ -319,6 +319,16 @@ namespace Autodesk.AutoCAD.Customization
         }
     }
 
+    public class RibbonSeparator : CustomizationItem
+    {
+        public RibbonSeparator(RibbonRow parent) {
+        }
+
+        internal override XElement ToXml() {
+            return new XElement("RibbonSeparator");
+        }
+    }
+
     public enum RibbonButtonStyle
     {
         LargeWithText,
