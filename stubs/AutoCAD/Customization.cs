@@ -70,7 +70,9 @@ namespace Autodesk.AutoCAD.Customization
     /// </summary>
     public class MenuGroup : CustomizationItem
     {
-        public List<PopMenu> PopMenus { get; } = new List<PopMenu>();
+        public List<PopMenu> PopMenus {
+            get { return Items.OfType<PopMenu>().ToList(); }
+        }
         public RibbonRoot RibbonRoot { get; } = new RibbonRoot();
 
         internal override XElement ToXml() {
@@ -129,7 +131,6 @@ namespace Autodesk.AutoCAD.Customization
             Name = name;
             this.aliases = aliases;
             this.elementID = elementID;
-            parent.PopMenus.Add(this);
             JoinAt(parent, -1);
         }
 

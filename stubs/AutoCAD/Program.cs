@@ -13,13 +13,13 @@ namespace Autodesk.AutoCAD
     static class Program
     {
         static void Main(string[] args) {
-            Assembly plugin = Assembly.LoadFrom(args[0]);
-            List<IExtensionApplication> apps = plugin.GetTypes()
+            Type[] types = Assembly.LoadFrom(args[0]).GetTypes();
+            List<IExtensionApplication> apps = types
                 .Where(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract)
                 .Select(t => (IExtensionApplication)Activator.CreateInstance(t)).ToList();
             apps.ForEach(app => app.Initialize());
             foreach (string name in args.Skip(1)) {
-                MethodInfo command = plugin.GetTypes().SelectMany(t => t.GetMethods())
+                MethodInfo command = types.SelectMany(t => t.GetMethods())
                     .FirstOrDefault(m => m.GetCustomAttributes<CommandMethodAttribute>()
                         .Any(a => string.Equals(a.GlobalName, name, StringComparison.OrdinalIgnoreCase)));
                 if (command == null) {
