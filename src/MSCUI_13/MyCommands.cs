@@ -85,12 +85,15 @@ namespace MSCUI_13
             inStream = new StreamReader(inFile, Encoding.Unicode);
             nLines = 0;
             //Load file
-            while (inStream.Peek() >= 0) {
-                line[nLines++] = inStream.ReadLine();
+            try {
+                while (inStream.Peek() >= 0) {
+                    line[nLines++] = inStream.ReadLine();
+                }
             }
-            // Closing the FileStream also releases the reader; an exception while reading leaves
-            // the file open until collection.
-            inFile.Close();
+            finally {
+                // Closing the FileStream also releases the reader, also when reading throws.
+                inFile.Close();
+            }
         }
 
         /// <summary>
@@ -313,17 +316,19 @@ namespace MSCUI_13
                 PopMenuRef pmr = new PopMenuRef(pmActive, pm, iMenu);
             }
             // Flushes the last column and panel after the loop. If the script has no toolbar
-            // lines, ribPanel is still null here and the next lines throw.
+            // lines, there is no panel and the ribbon tab stays empty.
             if (ribRowPanel != null) {
                 ribRow.Items.Add(ribRowPanel);
             }
-            rpsc.Add(ribPanel);
+            if (ribPanel != null) {
+                rpsc.Add(ribPanel);
             
-            RibbonPanelSourceReference rpsr2 = null;
-            rpsr2 = new RibbonPanelSourceReference(rts);
-            rpsr2.PanelId = ribPanel.ElementID;
-            rpsr2.ElementID = "ID_Panel_" + strOldToolbar;
-            rts.Items.Add(rpsr2);
+                RibbonPanelSourceReference rpsr2 = null;
+                rpsr2 = new RibbonPanelSourceReference(rts);
+                rpsr2.PanelId = ribPanel.ElementID;
+                rpsr2.ElementID = "ID_Panel_" + strOldToolbar;
+                rts.Items.Add(rpsr2);
+            }
             // The file is written before the reload, which loads it from this path.
             pcs.SaveAs(myCuiFile);
             ReloadPartialCUIFile();
@@ -420,26 +425,31 @@ namespace MSCUI_13
             rb.Add(new TypedValue((int)LispDataType.Text, "FILEDIA"));
             rb.Add(new TypedValue((int)LispDataType.Text, "0"));
             acedCmd(rb.UnmanagedObject);
+            rb.Dispose();
 
             rb = new ResultBuffer();
             rb.Add(new TypedValue((int)LispDataType.Text, "_.CUIUNLOAD"));
             rb.Add(new TypedValue((int)LispDataType.Text, "MetalStudio"));
             acedCmd(rb.UnmanagedObject);
+            rb.Dispose();
 
             rb = new ResultBuffer();
             rb.Add(new TypedValue((int)LispDataType.Text, "_.CUIUNLOAD"));
             rb.Add(new TypedValue((int)LispDataType.Text, "MetalStudioDemo"));
             acedCmd(rb.UnmanagedObject);
+            rb.Dispose();
 
             rb = new ResultBuffer();
             rb.Add(new TypedValue((int)LispDataType.Text, "_.CUILOAD"));
             rb.Add(new TypedValue((int)LispDataType.Text, myCuiFile));
             acedCmd(rb.UnmanagedObject);
+            rb.Dispose();
 
             rb = new ResultBuffer();
             rb.Add(new TypedValue((int)LispDataType.Text, "FILEDIA"));
             rb.Add(new TypedValue((int)LispDataType.Text, "1"));
             acedCmd(rb.UnmanagedObject);
+            rb.Dispose();
 
             // Setting the current workspace back to itself makes it reapply, so the reloaded menu
             // and ribbon show up.
@@ -448,11 +458,13 @@ namespace MSCUI_13
             rb.Add(new TypedValue((int)LispDataType.Text, "WSCURRENT"));
             rb.Add(new TypedValue((int)LispDataType.Text, workspaceName));
             acedCmd(rb.UnmanagedObject);
+            rb.Dispose();
 
             rb = new ResultBuffer();
             rb.Add(new TypedValue((int)LispDataType.Text, "MENUBAR"));
             rb.Add(new TypedValue((int)LispDataType.Text, "1"));
             acedCmd(rb.UnmanagedObject);
+            rb.Dispose();
         }
         /// <summary>
         /// This is a queued alternative to ReloadPartialCUIFile. The strings run only after the

@@ -22,15 +22,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
     /// UnmanagedObject lays the values out as the C struct resbuf: a next pointer, a short
     /// restype and the value, here the text as a UTF-8 char*.
     /// </summary>
-    public class ResultBuffer
+    public class ResultBuffer : IDisposable
     {
         readonly List<TypedValue> values = new List<TypedValue>();
         readonly List<IntPtr> allocated = new List<IntPtr>();
 
         ~ResultBuffer() {
-            foreach (IntPtr p in allocated) {
-                Marshal.FreeHGlobal(p);
-            }
+            Dispose();
+        }
+
+        public void Dispose() {
+            allocated.ForEach(Marshal.FreeHGlobal);
+            allocated.Clear();
+            GC.SuppressFinalize(this);
         }
 
         public void Add(TypedValue value) {
