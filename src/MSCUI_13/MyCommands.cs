@@ -169,7 +169,7 @@ namespace MSCUI_13
 
             int i;
             string[] szarr = new string[10];
-            string strOldPanel = "";
+            string strOldMenu = "";
             string strOldToolbar = "";
             PopMenu pmActive = null;
             Toolbar tb = null;
@@ -186,9 +186,9 @@ namespace MSCUI_13
             for (i = 0; i < nLines; i++) {
                 if (line[i].StartsWith("menu")) {
                     //CreateMenuItems
-                    int nIgraci = SplitString(line[i], szarr);
+                    int nFields = SplitString(line[i], szarr);
                     // Menu line fields: menu|submenu|label|command|macro text|tag|image.
-                    if (nIgraci == 7) {
+                    if (nFields == 7) {
                         string strMenu = szarr[1];
                         string strNaziv = szarr[2];
                         string strCmd = szarr[3];
@@ -198,7 +198,7 @@ namespace MSCUI_13
                         // A change of submenu name closes the current submenu by linking it into
                         // the top menu and starts a new one; consecutive lines with the same name
                         // share a submenu.
-                        if (strOldPanel != strMenu || strOldPanel == "") {
+                        if (strOldMenu != strMenu || strOldMenu == "") {
                             //Remove old and create new pop meny
                             if (pmActive != null) {
                                 // The index is looked up in the main file's menus, so it is -1
@@ -213,7 +213,7 @@ namespace MSCUI_13
                                 pmActive = null;
                             }
                         }
-                        strOldPanel = strMenu;
+                        strOldMenu = strMenu;
                         // A label shorter than two characters makes a separator instead of a
                         // command.
                         if (strNaziv.Length < 2) {
@@ -236,9 +236,9 @@ namespace MSCUI_13
                 }
                 else if (line[i].StartsWith("tool")) {
                     //CreateToolbarItems
-                    int nIgraci = SplitString(line[i], szarr);
+                    int nFields = SplitString(line[i], szarr);
                     // Toolbar line fields: tool|toolbar|tag|name|tooltip|button label.
-                    if (nIgraci == 6) {
+                    if (nFields == 6) {
                         string strToolbar = szarr[1];
                         string strNaziv = szarr[3];
                         string strTag = szarr[2];
@@ -472,18 +472,18 @@ namespace MSCUI_13
         /// the change.
         /// </summary>
         private static void LoadMyCui() {
-            Autodesk.AutoCAD.ApplicationServices.Document dm = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
 
             object oCmdEcho = Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("CMDECHO");
             object oFiledia = Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("FILEDIA");
             Autodesk.AutoCAD.ApplicationServices.Application.SetSystemVariable("CMDECHO", 0);
             Autodesk.AutoCAD.ApplicationServices.Application.SetSystemVariable("FILEDIA", 0);
 
-            dm.SendStringToExecute("_.cuiunload MetalStudio ", false, false, false);
-            dm.SendStringToExecute("_.cuiunload MetalStudioDemo ", false, false, false);
-            dm.SendStringToExecute("_.cuiload \"" + myCuiFile + "\" ", false, false, false);
-            dm.SendStringToExecute("(setvar \"FILEDIA\" " + oFiledia.ToString() + ")(princ) ", false, false, false);
-            dm.SendStringToExecute("(setvar \"CMDECHO\" " + oCmdEcho.ToString() + ")(princ) ", false, false, false);
+            doc.SendStringToExecute("_.cuiunload MetalStudio ", false, false, false);
+            doc.SendStringToExecute("_.cuiunload MetalStudioDemo ", false, false, false);
+            doc.SendStringToExecute("_.cuiload \"" + myCuiFile + "\" ", false, false, false);
+            doc.SendStringToExecute("(setvar \"FILEDIA\" " + oFiledia.ToString() + ")(princ) ", false, false, false);
+            doc.SendStringToExecute("(setvar \"CMDECHO\" " + oCmdEcho.ToString() + ")(princ) ", false, false, false);
         }
         #endregion
     }
