@@ -151,10 +151,9 @@ namespace MSCUI_13
 
             // Get the RibbonPanelSources and RibbonTabSources for the root:
             RibbonPanelSourceCollection rpsc = rr.RibbonPanelSources;
-            RibbonTabSource rts = null;
 
             // Create a new RibbonTab (this is the ribbon tab that is shown)
-            rts = new RibbonTabSource(rr);
+            RibbonTabSource rts = new RibbonTabSource(rr);
 
             // You need to give the RibbonTab a name
             rts.Name = "MetalStudio";
@@ -163,9 +162,7 @@ namespace MSCUI_13
             rts.Text = "MetalStudio";
 
             // Save these in the MenuGroup's RibbonRoot 
-            RibbonTabSourceCollection rtsc = null;
-            rtsc = rr.RibbonTabSources;
-            rtsc.Add(rts);
+            rr.RibbonTabSources.Add(rts);
 
             int i;
             string[] szarr = new string[10];
@@ -262,8 +259,7 @@ namespace MSCUI_13
                                         bLastCmd = false;
                                     }
                                     rpsc.Add(ribPanel);
-                                    RibbonPanelSourceReference rpsr = null;
-                                    rpsr = new RibbonPanelSourceReference(rts);
+                                    RibbonPanelSourceReference rpsr = new RibbonPanelSourceReference(rts);
                                     rpsr.PanelId = ribPanel.ElementID;
                                     rpsr.ElementID = "ID_Panel_" + strOldToolbar;
                                     rts.Items.Add(rpsr);
@@ -323,8 +319,7 @@ namespace MSCUI_13
             if (ribPanel != null) {
                 rpsc.Add(ribPanel);
             
-                RibbonPanelSourceReference rpsr2 = null;
-                rpsr2 = new RibbonPanelSourceReference(rts);
+                RibbonPanelSourceReference rpsr2 = new RibbonPanelSourceReference(rts);
                 rpsr2.PanelId = ribPanel.ElementID;
                 rpsr2.ElementID = "ID_Panel_" + strOldToolbar;
                 rts.Items.Add(rpsr2);
@@ -421,7 +416,6 @@ namespace MSCUI_13
         /// </summary>
         private static void ReloadPartialCUIFile() {
             ResultBuffer rb = new ResultBuffer();
-            rb = new ResultBuffer();
             rb.Add(new TypedValue((int)LispDataType.Text, "FILEDIA"));
             rb.Add(new TypedValue((int)LispDataType.Text, "0"));
             acedCmd(rb.UnmanagedObject);
